@@ -1,0 +1,41 @@
+using System;
+using System.IO;
+
+namespace Tools
+{
+    public static class EnvironmentWorker
+    {
+        public static string ProgramFilesDirPath
+        {
+            get
+            {
+                var x86 = Environment.GetEnvironmentVariable("PROGRAMFILES(x86)");
+                var programFiles = Environment.GetEnvironmentVariable("PROGRAMFILES");
+
+                if (!string.IsNullOrEmpty(x86)) { return x86; }
+                return programFiles;
+                    
+            }
+        }
+
+        public static string ProgramFilesVelvoVoDirPath
+        {
+            get { return Path.Combine(ProgramFilesDirPath, "ZalreRix"); }
+        }
+
+        public static string ProgramFilesVelvoVoUpdateDirPath
+        {
+            get { return Path.Combine(ProgramFilesVelvoVoDirPath, "Update"); }
+        }
+
+        public static string ProgramFilesVelvoVoEsWorkplaceDirPath
+        {
+            get { return Path.Combine(ProgramFilesVelvoVoDirPath, "EsWorkplace"); }
+        }
+
+        public static string TempFolder
+        {
+            get { var tempDir = Environment.GetEnvironmentVariable("TEMP") ?? ""; return tempDir; }
+        }
+    }
+}
