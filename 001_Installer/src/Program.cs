@@ -23,17 +23,9 @@ namespace Installer
             //Проверка - запущен ли установщик
             bool createdNew;
 
-            // OpenExisting only probes; it does not take ownership. A second copy started in the
-            // gap between this probe and the Mutex creation below would pass this check too.
-            try
-            {
-                Mutex.OpenExisting(mutexName);
-                createdNew = false;
-            }
-            catch (WaitHandleCannotBeOpenedException)
-            {
-                createdNew = true;
-            }
+            // The mutex is created and taken at the probe itself, and kept in a static field so it
+            // lives, and stays held, for the whole run of Main and marks this process as the running installer.
+            _mutex = new Mutex(true, mutexName, out createdNew);
 
             // Another instance holds the mutex. Only "updateurl" is still served, because it just
             // writes the registry and shows a message, so it can run beside the running installer.
@@ -55,10 +47,6 @@ namespace Installer
                 Application.Exit();
                 return;
             }
-
-            // The mutex is kept in a static field so it lives, and stays held, for the whole run
-            // of Main and marks this process as the running installer.
-            _mutex = new Mutex(true, mutexName, out createdNew);
 
             if (args.Length > 0)
             {

@@ -277,7 +277,7 @@ namespace Tools
 
         public static bool HardwarePhone
         {
-            get { return bool.Parse(GetValue("ar_enabled", true).ToString()); }
+            get { return !bool.Parse(GetValue("ar_enabled", true).ToString()); }
             set { SetValue("ar_enabled", value ? "false" : "true"); }
         }
 
