@@ -11,7 +11,6 @@ namespace Installer
     {
         internal readonly Label labelInfo;
         internal readonly Button buttonInstall;
-        internal readonly Button buttonClose;
         private readonly string _version;
 
         public InstallInitForm()
@@ -24,7 +23,7 @@ namespace Installer
 
             labelInfo = new Label { Location = new Point(12, 12), Size = new Size(436, 80) };
             buttonInstall = new Button { Text = "Установить", Location = new Point(252, 110), Size = new Size(96, 28) };
-            buttonClose = new Button { Text = "Закрыть", Location = new Point(352, 110), Size = new Size(96, 28) };
+            var buttonClose = new Button { Text = "Закрыть", Location = new Point(352, 110), Size = new Size(96, 28) };
             buttonInstall.Click += ButtonInstallClick;
             buttonClose.Click += (sender, e) => Close();
             Controls.AddRange(new Control[] { labelInfo, buttonInstall, buttonClose });
