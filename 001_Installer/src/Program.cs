@@ -155,15 +155,16 @@ namespace Installer
                         "Требуется переустановка ПО УАРМ ОДПГ!", "Предупреждение!", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 }
 
-                // A failure in the component installs is swallowed, so the repair still ends
-                // without an error message.
+                // A failure in the component installs is reported, as a failure with the shortcuts is.
                 try
                 {
                     HpshieldInstaller.InstallMsxml();
                     HpshieldInstaller.InstallHpshieldOrRun();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    MessageBox.Show("Не удалось установить компоненты УАРМ ОДПГ: " + ex.Message + ". " +
+                        "Требуется переустановка ПО УАРМ ОДПГ!", "Предупреждение!", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 }
 
                 return;

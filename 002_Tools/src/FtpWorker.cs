@@ -26,7 +26,7 @@ namespace Tools
             var destination = Path.Combine(EnvironmentWorker.TempFolder, fileName);
             if (File.Exists(destination)) { File.Delete(destination); }
             var tryCount = 0;
-            while (!DownloadFile(source, destination) && tryCount < 10)
+            while (tryCount < 10 && !DownloadFile(source, destination))
             { tryCount++; }
             if (tryCount == 10) { return false; }
             return true;
@@ -55,6 +55,7 @@ namespace Tools
                 {
                     buffer.Add((byte)value);
                 }
+                response.Close();
 
 
                 if (File.Exists(destination)) { File.Delete(destination); }

@@ -210,6 +210,7 @@ namespace Tools
             var key = Registry.LocalMachine.OpenSubKey(param.Path, true);
             if (key == null) { key = Registry.LocalMachine.CreateSubKey(param.Path); }
             key.SetValue(paramName, value, param.RegValKind);
+            key.Close();
         }
 
         private static object GetValue(string paramName, bool createIfNotExists = true)
@@ -232,16 +233,17 @@ namespace Tools
             foreach (var name in names)
             { isExists = isExists || name == paramName; }
 
-            if (!isExists && !createIfNotExists) { return null; }
+            if (!isExists && !createIfNotExists) { key.Close(); return null; }
 
             var currentVal = key.GetValue(paramName);
+            key.Close();
             if (currentVal == null)
             {
                 SetValue(paramName, param.DefaultVal);
                 return param.DefaultVal;
             }
 
-            return key.GetValue(paramName);
+            return currentVal;
         }
 
 
@@ -296,10 +298,12 @@ namespace Tools
 
                 if (esKey == null) { return true; }
 
+                esKey.Close();
                 key.DeleteSubKeyTree("ZalreRix");
                 return true;
             }
             catch (Exception) { return false; }
+            finally { key.Close(); }
         }
     }
 }
