@@ -177,9 +177,9 @@ namespace Installer
                 return;
             }
 
-            string p = args[1];
-            string ps = args[2];
-            Application.Run(new ESWorkplaceWorkedForm(p, ps));
+            string version = args[1];
+            string server = args[2];
+            Application.Run(new ESWorkplaceWorkedForm(version, server));
         }
 
         private static void RunUninstallerMode()

@@ -35,8 +35,8 @@ namespace Tools
 
             var newFilesPath = Path.Combine(_tempUnpackFolder, versionView); //для новых версий Update. Получается Temp/Guid/13.76.175   
             if (Directory.Exists(newFilesPath)) { return newFilesPath; }
-            var newFilesPath2 = Path.Combine(_tempUnpackFolder, "ESWorkplace"); //для старых версий 
-            if (Directory.Exists(newFilesPath2)) { return newFilesPath2; }
+            var oldVersionFilesPath = Path.Combine(_tempUnpackFolder, "ESWorkplace"); //для старых версий 
+            if (Directory.Exists(oldVersionFilesPath)) { return oldVersionFilesPath; }
             return _tempUnpackFolder;
         }
 
@@ -70,17 +70,17 @@ namespace Tools
         {
             var programFilesX86 = Environment.GetEnvironmentVariable("ProgramFiles(x86)") ?? Environment.GetEnvironmentVariable("ProgramFiles");
             var velvoVo = Path.Combine(programFilesX86, "ZalreRix");
-            var esCancell = Path.Combine(velvoVo, "EsWorkplace");
+            var esWorkplace = Path.Combine(velvoVo, "EsWorkplace");
 
             //проверяем/создаем папку "C:\Program Files (x86)\ExpertSolutions"
             if (!CheckFolder(velvoVo, true))
             { throw new DirectoryNotFoundException("Не удалось создать папку ZalreRix"); }
 
             //проверяем/создаем папку "C:\Program Files (x86)\ExpertSolutions\EsWorkplace"            
-            if (!CheckFolder(esCancell, true))
+            if (!CheckFolder(esWorkplace, true))
             { throw new DirectoryNotFoundException("Не удалось создать папку EsWorkplace"); }
 
-            _targetDir = esCancell;
+            _targetDir = esWorkplace;
         }
 
         public void MoveUnpackedFilesToTargetFolder(string unpackedFilesPath)
@@ -112,9 +112,9 @@ namespace Tools
             var folders = folder.GetDirectories();
             foreach (var f in folders)
             {
-                var destFolder = Path.Combine(source, f.Name);
-                var destFolder2 = Path.Combine(destination, f.Name);
-                CopyDirectory(destFolder, destFolder2);
+                var sourceFolder = Path.Combine(source, f.Name);
+                var destFolder = Path.Combine(destination, f.Name);
+                CopyDirectory(sourceFolder, destFolder);
             }
 
         }
