@@ -8,7 +8,7 @@ namespace Tools
 {
     public class FtpWorker
     {
-        private string _ftpServer = null;
+        private string _ftpServer;
 
         public FtpWorker(string ftpServer)
         {
@@ -36,15 +36,14 @@ namespace Tools
         {
             try
             {
-                var request = (FtpWebRequest)WebRequest.Create(source);
-                request.Method = WebRequestMethods.Ftp.GetFileSize;
-                var sizeResponse = (FtpWebResponse)request.GetResponse();
-                var size = sizeResponse.ContentLength;
+                var sizeRequest = (FtpWebRequest)WebRequest.Create(source);
+                sizeRequest.Method = WebRequestMethods.Ftp.GetFileSize;
+                var sizeResponse = (FtpWebResponse)sizeRequest.GetResponse();
                 sizeResponse.Close();
                 
-                var request2 = (FtpWebRequest)WebRequest.Create(source);
-                request2.Method = WebRequestMethods.Ftp.DownloadFile;
-                var response = (FtpWebResponse)request2.GetResponse();
+                var downloadRequest = (FtpWebRequest)WebRequest.Create(source);
+                downloadRequest.Method = WebRequestMethods.Ftp.DownloadFile;
+                var response = (FtpWebResponse)downloadRequest.GetResponse();
                 var responseStream = response.GetResponseStream();
                 if (responseStream == null) { return false; }
 

@@ -10,8 +10,6 @@ namespace Tools
         public string Path;
         public object DefaultVal;
         public RegistryValueKind RegValKind = RegistryValueKind.String;
-
-        public RegParam() { }
     }
 
     public static class RegistryWorker
