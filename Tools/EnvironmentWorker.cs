@@ -20,22 +20,22 @@ namespace Tools
 
         public static string ProgramFilesVelvoVoDirPath
         {
-            get { return Path.Combine(ProgramFilesDirPath, "ZalreRix"); }
+            get { return Path.Combine(ProgramFilesDirPath, Constants.EsFolderName); }
         }
 
         public static string ProgramFilesVelvoVoUpdateDirPath
         {
-            get { return Path.Combine(ProgramFilesVelvoVoDirPath, "Update"); }
+            get { return Path.Combine(ProgramFilesVelvoVoDirPath, Constants.EsUpdateForlder); }
         }
 
         public static string ProgramFilesVelvoVoEsWorkplaceDirPath
         {
-            get { return Path.Combine(ProgramFilesVelvoVoDirPath, "EsWorkplace"); }
+            get { return Path.Combine(ProgramFilesVelvoVoDirPath, Constants.EsWorkplaceForlder); }
         }
 
         public static string TempFolder
         {
-            get { var tempDir = Environment.GetEnvironmentVariable("TEMP") ?? ""; return tempDir; }
+            get { return Environment.GetEnvironmentVariable("TEMP") ?? ""; }
         }
     }
 }

@@ -69,8 +69,8 @@ namespace Tools
         private void CheckOrCreateTargetFolder()
         {
             var programFilesX86 = Environment.GetEnvironmentVariable("ProgramFiles(x86)") ?? Environment.GetEnvironmentVariable("ProgramFiles");
-            var velvoVo = Path.Combine(programFilesX86, "ZalreRix");
-            var esWorkplace = Path.Combine(velvoVo, "EsWorkplace");
+            var velvoVo = Path.Combine(programFilesX86, Constants.EsFolderName);
+            var esWorkplace = Path.Combine(velvoVo, Constants.EsWorkplaceForlder);
 
             //проверяем/создаем папку "C:\Program Files (x86)\ExpertSolutions"
             if (!CheckFolder(velvoVo, true))
